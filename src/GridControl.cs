@@ -177,7 +177,8 @@ namespace AlveTra.GridControl
 									// The pointer is below the last real row: the selection spans
 									// from the anchor to the end of TRows and then into the
 									// placeholder rows up to the one under the pointer, or to the
-									// last placeholder when none is hit.
+									// last placeholder when none is hit; with no placeholder rows
+									// the last real row is scrolled into view.
 									if (r == -1)
 									{
 										r = GetEmptyRowAt(e.Y);
@@ -194,7 +195,9 @@ namespace AlveTra.GridControl
 										{
 											SelectRow(TRowsEmpty[i], true);
 										}
-										if (e.Y > TColumns.Height)
+										if (r == -1)
+											EnsureVisible(TRows[TRows.Count - 1]);
+										else if (e.Y > TColumns.Height)
 										{
 											EnsureVisible(r < TRowsEmpty.Count - 1 ? TRowsEmpty[r + 1] : TRowsEmpty[r]);
 										}

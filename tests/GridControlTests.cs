@@ -210,6 +210,13 @@ public class GridControlTests
 		Assert.Equal("0 1 2 3", Rows(g));
 		Assert.Equal("0,0 0,1 0,2 1,0 1,1 1,2 2,0 2,1 2,2 3,0 3,1 3,2", Cells(g));
 		Assert.Equal(1, g.vScrollBar.Value);
+		// Past the last row when the rows fill the grid and no placeholder row is left.
+		g = Build();
+		g.Height = 100;
+		g.RefreshPlaceHolderLocation();
+		Drag(g, (20, 30), (20, 150));
+		Assert.Equal("0 1 2 3 4 5", Rows(g));
+		Assert.Equal(2, g.vScrollBar.Value);
 	}
 
 	[Fact]
