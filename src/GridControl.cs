@@ -141,8 +141,7 @@ namespace AlveTra.GridControl
 					cursor = CustomCursors.CursorCross;
 					if (GetColumnAction(e.X) == ColumnAction.Out)
 					{
-						Cursor curs;
-						curs = HandleColumnSelectWithMouse(e.X);
+						Cursor curs = HandleColumnSelectWithMouse(e.X);
 						if (curs != null)
 							cursor = curs;
 					}
@@ -496,7 +495,7 @@ namespace AlveTra.GridControl
             {
 				// During a fill drag the column is pinned to the last fill cell, so the range only
 				// grows along rows.
-				cIndex = SelectedCells.FillSelection[SelectedCells.FillSelection.Count() - 1].PColumn.ColumnIndex;
+				cIndex = SelectedCells.FillSelection[SelectedCells.FillSelection.Count - 1].PColumn.ColumnIndex;
 			}
 
 			if (KeyShift && SelectedRows.Count == 0 && SelectedColumns.Count == 0 && rIndex >= 0 && cIndex >= 0)
@@ -516,7 +515,7 @@ namespace AlveTra.GridControl
 				// sits at TRows.Count + k here, letting one range cross both lists.
 				List<TRow> allRows = new List<TRow>(TRows);
 
-				allRows.AddRange(TRowsEmpty.ToList());
+				allRows.AddRange(TRowsEmpty);
 
 				if (rIndex >= 0 && rIndex < TRows.Count)
 				{
@@ -675,7 +674,7 @@ namespace AlveTra.GridControl
 							// Rounds up to the next multiple of TColumn.WidthMultiplier; if the
 							// multiplier were 20, a text width of 47 gives (2 + 1) * 20 = 60,
 							// while an exact multiple such as 40 is left unchanged.
-							if (wid % TColumn.WidthMultiplier != 0) wid = (int)(((int)((double)wid / TColumn.WidthMultiplier) + 1) * TColumn.WidthMultiplier);
+							if (wid % TColumn.WidthMultiplier != 0) wid = (wid / TColumn.WidthMultiplier + 1) * TColumn.WidthMultiplier;
 							// Fake columns keep their width; only their neighbours can be
 							// auto-fitted.
 							if (c.FieldType != (int)FieldTypes.Fake) c.Width = wid;
@@ -771,7 +770,7 @@ namespace AlveTra.GridControl
 				if (tc.TextWidth > tc.Width)
 				{
 					int wid = tc.TextWidth;
-					if (wid % TColumn.WidthMultiplier != 0) wid = (int)(((int)((double)wid / TColumn.WidthMultiplier) + 1) * TColumn.WidthMultiplier);
+					if (wid % TColumn.WidthMultiplier != 0) wid = (wid / TColumn.WidthMultiplier + 1) * TColumn.WidthMultiplier;
 					if (tc.FieldType != (int)FieldTypes.Fake) tc.Width = wid;
 				}
 			}
