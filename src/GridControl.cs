@@ -96,11 +96,11 @@ namespace AlveTra.GridControl
 						// A left-drag along the header that is not a column selection extends the
 						// cell range to row 0 of the column under the pointer, so dragging above
 						// the grid still reaches the top row.
-						if (MouseButtons == AlveTra.PseudoInteractions.MouseButtons.Left && HandleColumnSelectWithMouse(e.X) == null)
+						if (MouseButtons == MouseButtons.Left && HandleColumnSelectWithMouse(e.X) == null)
 						{
 							if (GetRowAt(e.Y) < 0)
 							{
-								if (MouseButtons == AlveTra.PseudoInteractions.MouseButtons.Left)
+								if (MouseButtons == MouseButtons.Left)
 								{
 									if (!SelectedCells.IsEmpty && SelectedCells.FirstSelectedCell != null)
 									{
@@ -160,7 +160,7 @@ namespace AlveTra.GridControl
 							break;
 						case ColumnAction.Show:
 							cursor = CustomCursors.CursorRightArrow;
-							if (e.Button == AlveTra.PseudoInteractions.MouseButtons.Left)
+							if (e.Button == MouseButtons.Left)
 							{
 								if (mFile != null && mFile.AutoFilterActive)
 								{
@@ -314,7 +314,7 @@ namespace AlveTra.GridControl
 					if (ca == ColumnAction.Out)
 					{
 						cursor = Cursors.Default;
-						if (MouseButtons == AlveTra.PseudoInteractions.MouseButtons.Left)
+						if (MouseButtons == MouseButtons.Left)
 						{
 							if (!SelectedCells.IsEmpty && SelectedCells.FirstSelectedCell != null)
 							{
@@ -351,7 +351,7 @@ namespace AlveTra.GridControl
 						int cIndex = GetColumnAt(e.X);
 						int rIndex = GetRowAt(e.Y);
 
-						if (MouseButtons == AlveTra.PseudoInteractions.MouseButtons.Left && !SelectedCells.IsEmpty && SelectedCells.FirstSelectedCell != null)
+						if (MouseButtons == MouseButtons.Left && !SelectedCells.IsEmpty && SelectedCells.FirstSelectedCell != null)
 						{
 							HandleSelectAreaOfCell(e, rIndex, cIndex);
 						}
@@ -489,7 +489,7 @@ namespace AlveTra.GridControl
 			}
 		}
 
-		private void HandleSelectAreaOfCell(AlveTra.PseudoInteractions.MouseEventArgs e, int rIndex, int cIndex)
+		private void HandleSelectAreaOfCell(MouseEventArgs e, int rIndex, int cIndex)
 		{
             if (_inFillAction && SelectedCells.FillSelection.Count > 0)
             {
@@ -628,7 +628,7 @@ namespace AlveTra.GridControl
 				}
 			}
 
-			if (MouseButtons == AlveTra.PseudoInteractions.MouseButtons.Left || MouseButtons == AlveTra.PseudoInteractions.MouseButtons.Middle || MouseButtons == AlveTra.PseudoInteractions.MouseButtons.None)
+			if (MouseButtons == MouseButtons.Left || MouseButtons == MouseButtons.Middle || MouseButtons == MouseButtons.None)
 			{
 				Point q = PointToClient(MousePosition);
 				if (q.Y < TColumns.Height)
