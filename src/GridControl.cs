@@ -213,10 +213,10 @@ namespace AlveTra.GridControl
 										// Indices are clamped into TRows so a pointer beyond
 										// either end still selects a valid range; for example
 										// anchor 5 and pointer 2 selects rows 2 through 5.
-										int x = Math.Max(0, Math.Min(startRowIdx, r));
-										int y = Math.Min(Math.Max(startRowIdx, r), TRows.Count - 1);
+										int first = Math.Max(0, Math.Min(startRowIdx, r));
+										int last = Math.Min(Math.Max(startRowIdx, r), TRows.Count - 1);
 										KeyControl = true;
-										for (int i = x; i <= y; i++)
+										for (int i = first; i <= last; i++)
 										{
 											SelectRow(TRows[i], true);
 										}
@@ -247,25 +247,25 @@ namespace AlveTra.GridControl
 									{
 										r = GetEmptyRowAt(e.Y);
 										if (r == -1) r = TRowsEmpty.Count - 1;
-										int x = Math.Max(0, Math.Min(startRowIdx, r));
-										int y = Math.Min(Math.Max(startRowIdx, r), TRowsEmpty.Count - 1);
+										int first = Math.Max(0, Math.Min(startRowIdx, r));
+										int last = Math.Min(Math.Max(startRowIdx, r), TRowsEmpty.Count - 1);
 										KeyControl = true;
-										for (int i = x; i <= y; i++)
+										for (int i = first; i <= last; i++)
 										{
 											SelectRow(TRowsEmpty[i], true);
 										}
-										bool updown = false;
-										int nx = x > 0 ? x - 1 : x;
-										int ny = y < TRowsEmpty.Count - 1 ? y + 1 : y;
+										bool upward = false;
+										int above = first > 0 ? first - 1 : first;
+										int below = last < TRowsEmpty.Count - 1 ? last + 1 : last;
 										// The drag counts as upward when the pointer is over the
 										// header or above the anchor, and the scroll target is
 										// then the placeholder just above the range.
 										if (e.Y <= TColumns.Height || (r < startRowIdx))
 										{
-											updown = true;
+											upward = true;
 										}
-										EnsureVisible(updown ? TRowsEmpty[nx] : TRowsEmpty[ny]);
-										if (x == 0 && updown == true && TRows.Count > 0)
+										EnsureVisible(upward ? TRowsEmpty[above] : TRowsEmpty[below]);
+										if (first == 0 && upward == true && TRows.Count > 0)
 											EnsureVisible(TRows[TRows.Count - 1]);
 										KeyControl = false;
 									}
